@@ -29,7 +29,15 @@ namespace APPME
 			uint lastID = 0;
 			while (true)
 			{
-				string txt = client.DownloadString("http://ap-pro.ru/gb/");
+				// A failed download reads as a page with no entries; the next tick tries again.
+				string txt = string.Empty;
+				try
+				{
+					txt = client.DownloadString("http://ap-pro.ru/gb/");
+				}
+				catch (WebException)
+				{
+				}
 				MatchCollection matches = rx.Matches(txt);
 				if (matches.Count == 0)
 				{
