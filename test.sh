@@ -11,7 +11,7 @@ post() { curl -sf --noproxy '*' --data-urlencode "name=$1" --data-urlencode "mes
 is() { printf %s "$2" | iconv -t cp1251 | cmp -s - $m/$1; }
 ticks() { grep -o Tick $game/out | wc -l; }
 (cd $game && MONO_IOMAP=all http_proxy=http://127.0.0.1:$port exec mono $OLDPWD/bin/Debug/net48/Program.exe > out) & app=$!
-check 'guestbook down' 'grep -q RegExp $game/out'
+check 'guestbook down' 'grep -qs RegExp $game/out'
 python3 stubs/gb.py $port 2>/dev/null & gb=$!
 within 10 "curl -s --noproxy '*' 127.0.0.1:$port"
 check 'empty guestbook' '[ $(grep -c "RegExp is failed" $game/out) -gt 1 ] && [ ! -e $m/stale.txt ]'
