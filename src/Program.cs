@@ -62,8 +62,7 @@ namespace APPME
 						if (pair.Key > lastID)
 						{
 							lastID = pair.Key;
-							var to = path + i + ".txt";
-							File.WriteAllText(to, pair.Value, System.Text.Encoding.GetEncoding(1251));
+							File.WriteAllText(path + i + ".txt", pair.Value, System.Text.Encoding.GetEncoding(1251));
 							++i;
 						}
 					}
