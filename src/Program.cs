@@ -62,7 +62,7 @@ namespace APPME
 						if (pair.Key > lastID)
 						{
 							lastID = pair.Key;
-							File.WriteAllText(path + i + ".txt", pair.Value, System.Text.Encoding.GetEncoding(1251));
+							File.WriteAllText(path + i + ".txt", pair.Value, Encoding.GetEncoding(1251));
 							++i;
 						}
 					}
