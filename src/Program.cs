@@ -25,7 +25,7 @@ namespace APPME
 			}
 			// Files are named 1.txt, 2.txt and so on, always counting up from the folder emptied
 			// above.
-			uint i = 1;
+			uint fileNumber = 1;
 			uint lastID = 0;
 			while (true)
 			{
@@ -62,8 +62,8 @@ namespace APPME
 						if (pair.Key > lastID)
 						{
 							lastID = pair.Key;
-							File.WriteAllText(path + i + ".txt", pair.Value, Encoding.GetEncoding(1251));
-							++i;
+							File.WriteAllText(path + fileNumber + ".txt", pair.Value, Encoding.GetEncoding(1251));
+							++fileNumber;
 						}
 					}
 				}
